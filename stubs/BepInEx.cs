@@ -58,8 +58,8 @@ namespace BepInEx.Configuration
             foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()))
             {
                 if (line.StartsWith("[")) section = line.Trim('[', ']');
-                else if (!line.StartsWith("#") && line.Contains('='))
-                    _fileValues[section + "." + line.Split('=')[0].Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+                else if (!line.StartsWith("#") && line.Split('=', 2) is [string key, string value])
+                    _fileValues[section + "." + key.Trim()] = value.Trim();
             }
         }
 
