@@ -7,7 +7,7 @@ GameObject bepInEx = new GameObject("BepInEx_Manager");
 bepInEx.AddComponent<Plugin>();
 
 System.Console.WriteLine($"Camera at {Harbour.Camera}");
-foreach (Ship ship in ships) System.Console.WriteLine($"{ship.gameObject.name} at {ship.transform.position}");
+PrintWorld();
 
 string line;
 while ((line = System.Console.ReadLine()) != null)
@@ -23,10 +23,14 @@ while ((line = System.Console.ReadLine()) != null)
     bepInEx.SendMessage("Update");
     foreach (Ship ship in ships) ship.CustomFixedUpdate(0.02f);
     Input.KeysDownThisFrame.Clear();
+    PrintWorld();
+}
 
+Object.Destroy(bepInEx);
+
+void PrintWorld()
+{
     foreach (Ship ship in ships)
         System.Console.WriteLine($"{ship.gameObject.name} at {ship.transform.position}, docked {ship.gameObject.GetComponent<ZNetView>().GetZDO().GetInt("DryDock_IsDocked", 0)}, kinematic {ship.gameObject.GetComponent<Rigidbody>().isKinematic}");
     System.Console.WriteLine($"Cradle pieces: {Object.FindObjectsOfType<Piece>().Length}");
 }
-
-Object.Destroy(bepInEx);
