@@ -6,7 +6,6 @@ Ship[] ships = Harbour.Build();
 GameObject bepInEx = new GameObject("BepInEx_Manager");
 bepInEx.AddComponent<Plugin>();
 
-System.Console.WriteLine($"Camera at {Harbour.Camera}");
 PrintWorld();
 
 string line;
@@ -18,7 +17,6 @@ while ((line = System.Console.ReadLine()) != null)
     else
         foreach (string word in words)
             if (System.Enum.TryParse(word, true, out KeyCode key)) Input.KeysDownThisFrame.Add(key);
-            else System.Console.WriteLine($"Unknown key: {word}");
 
     bepInEx.SendMessage("Update");
     foreach (Ship ship in ships) ship.CustomFixedUpdate(0.02f);

@@ -13,14 +13,13 @@ namespace BepInEx
 {
     public class BepInPlugin : Attribute
     {
-        public readonly string GUID, Name, Version;
-        public BepInPlugin(string GUID, string Name, string Version) => (this.GUID, this.Name, this.Version) = (GUID, Name, Version);
+        public readonly string GUID, Name;
+        public BepInPlugin(string GUID, string Name, string Version) => (this.GUID, this.Name) = (GUID, Name);
     }
 
     public class BepInProcess : Attribute
     {
-        public readonly string ProcessName;
-        public BepInProcess(string ProcessName) => this.ProcessName = ProcessName;
+        public BepInProcess(string ProcessName) { }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: a flat scene of boxes, vector math, key input and the MonoBehaviour calls.
+// Stand-in for the Unity engine: a scene of boxes, vector math, key input and MonoBehaviour calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -188,6 +188,8 @@ namespace UnityEngine
 
     public static class Physics
     {
+        public static void SyncTransforms() { }
+
         private static IEnumerable<Collider> CollidersOn(int layerMask) =>
             Object.FindObjectsOfType<Collider>().Where(c => (layerMask & 1 << c.gameObject.layer) != 0);
 

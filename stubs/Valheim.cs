@@ -1,4 +1,4 @@
-// Stand-in for the game Valheim (and its Splatform library): ships, network objects, wards, pieces and the sea at 30 m.
+// Stand-in for the game Valheim and Splatform: ships, network objects, wards, pieces and the sea at 30 m.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;

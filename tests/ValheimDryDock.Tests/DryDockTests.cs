@@ -65,6 +65,7 @@ namespace ValheimDryDock.Tests
             Assert.True(Longship.gameObject.GetComponent<Rigidbody>().isKinematic);
             Assert.Equal(12, Pieces("wood_pole2"));
             Assert.Equal(36, Pieces());
+            Assert.True(Object.FindObjectsOfType<Piece>().All(p => (p.transform.position - Longship.transform.position).magnitude < 10.5f));
             Assert.Equal("Dry Dock Secure: Raised +3.0m above sea level.", Shown);
         }
 
@@ -72,10 +73,11 @@ namespace ValheimDryDock.Tests
         public void UndockAimedAtCradlePieceReturnsShipToSea()
         {
             Press(KeyCode.Y, Longship.transform.position);
+            Object.Instantiate(ZNetScene.instance.m_prefabs[0], Longship.transform.position, Quaternion.identity);
             Press(KeyCode.H, Object.FindObjectsOfType<Piece>()[0].transform.position with { y = 30.8f });
             Assert.Equal(new Vector3(14f, 30f, 18f), Longship.transform.position);
             Assert.Equal(20f, Longship.transform.rotation.eulerAngles.y, 3);
-            Assert.Equal(0, Pieces());
+            Assert.Equal(1, Pieces());
             Assert.False(Longship.gameObject.GetComponent<Rigidbody>().isKinematic);
             Assert.Equal(0, Zdo(Longship).GetInt("DryDock_IsDocked", 1));
             Assert.Equal("Ship returned safely to the sea.", Shown);

@@ -9,6 +9,7 @@ namespace ValheimDryDock
         private const string ZdoKeyDocked = "DryDock_IsDocked";
         private const string ZdoKeyOrigPos = "DryDock_OrigPos";
         private const string ZdoKeyOrigRot = "DryDock_OrigRot";
+        private const string ZdoKeyCradle = "DryDock_Cradle";
 
         public static void ExecuteDock()
         {
@@ -164,6 +165,9 @@ namespace ValheimDryDock
         private static Bounds CalculateHullBounds(Ship ship)
         {
             Bounds totalBounds = new Bounds(ship.transform.position, Vector3.zero);
+            Quaternion heading = ship.transform.rotation;
+            ship.transform.rotation = Quaternion.identity;
+            Physics.SyncTransforms();
             Component[] colliders = ship.gameObject.GetComponentsInChildren<Collider>();
             bool initialized = false;
 
@@ -179,6 +183,7 @@ namespace ValheimDryDock
                 }
                 else totalBounds.Encapsulate(col.bounds);
             }
+            ship.transform.rotation = heading;
             return totalBounds;
         }
 
@@ -228,6 +233,7 @@ namespace ValheimDryDock
             if (nview != null && nview.IsValid())
             {
                 nview.GetZDO().SetOwner(ZNet.GetUID());
+                nview.GetZDO().Set(ZdoKeyCradle, 1);
 
                 Piece piece = instance.GetComponent<Piece>();
                 if (piece != null)
@@ -257,7 +263,7 @@ namespace ValheimDryDock
                 if (pieceName == Configuration.VerticalPostPrefab.Value || pieceName == Configuration.AngledBracePrefab.Value)
                 {
                     ZNetView pNview = piece.gameObject.GetComponent<ZNetView>();
-                    if (pNview != null && pNview.IsValid())
+                    if (pNview != null && pNview.IsValid() && pNview.GetZDO().GetInt(ZdoKeyCradle, 0) == 1)
                     {
                         if (!pNview.IsOwner()) pNview.ClaimOwnership();
                         if (pNview.IsOwner()) ZNetScene.instance.Destroy(piece.gameObject);
