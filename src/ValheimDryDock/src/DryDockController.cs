@@ -6,7 +6,7 @@ namespace ValheimDryDock
 {
     public static class DryDockController
     {
-        private const string ZdoKeyDocked = "DryDock_IsDocked";
+        internal const string ZdoKeyDocked = "DryDock_IsDocked";
         private const string ZdoKeyOrigPos = "DryDock_OrigPos";
         private const string ZdoKeyOrigRot = "DryDock_OrigRot";
         private const string ZdoKeyCradle = "DryDock_Cradle";

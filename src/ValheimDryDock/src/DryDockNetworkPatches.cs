@@ -15,8 +15,7 @@ namespace ValheimDryDock
             ZNetView nview = __instance.gameObject.GetComponent<ZNetView>();
             if (nview != null && nview.IsValid())
             {
-                int isDocked = nview.GetZDO().GetInt("DryDock_IsDocked", 0);
-                if (isDocked == 1)
+                if (nview.GetZDO().GetInt(DryDockController.ZdoKeyDocked, 0) == 1)
                 {
                     Rigidbody body = __instance.gameObject.GetComponent<Rigidbody>();
                     if (body != null && !body.isKinematic)
