@@ -1,4 +1,3 @@
-using BepInEx.Logging;
 using Splatform;
 using UnityEngine;
 
@@ -168,13 +167,12 @@ namespace ValheimDryDock
             Quaternion heading = ship.transform.rotation;
             ship.transform.rotation = Quaternion.identity;
             Physics.SyncTransforms();
-            Component[] colliders = ship.gameObject.GetComponentsInChildren<Collider>();
+            Collider[] colliders = ship.gameObject.GetComponentsInChildren<Collider>();
             bool initialized = false;
 
-            foreach (Component comp in colliders)
+            foreach (Collider col in colliders)
             {
-                Collider col = comp as Collider;
-                if (col == null || col.isTrigger) continue;
+                if (col.isTrigger) continue;
 
                 if (!initialized)
                 {
@@ -223,10 +221,8 @@ namespace ValheimDryDock
 
         private static void BuildPieceServerSide(GameObject prefab, Vector3 worldPosition, Quaternion rotation)
         {
-            Piece pieceComponent = prefab.GetComponent<Piece>();
-            if (pieceComponent == null) return;
+            if (prefab.GetComponent<Piece>() == null) return;
 
-            Player localPlayer = Player.m_localPlayer;
             GameObject instance = Object.Instantiate(prefab, worldPosition, rotation);
             ZNetView nview = instance.GetComponent<ZNetView>();
 
@@ -238,7 +234,7 @@ namespace ValheimDryDock
                 Piece piece = instance.GetComponent<Piece>();
                 if (piece != null)
                 {
-                    piece.SetCreator(localPlayer.GetPlayerID(), default(PlatformUserID));
+                    piece.SetCreator(Player.m_localPlayer.GetPlayerID(), default(PlatformUserID));
                 }
 
                 WearNTear structure = instance.GetComponent<WearNTear>();
